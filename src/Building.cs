@@ -18,6 +18,16 @@ public enum Team
     NONE
 }
 
+public enum Resource
+{
+    WOOD,
+    SHIELD,
+    SWORD,
+    AXE,
+    ALL,
+    NONE
+}
+
 /// <summary>
 /// Base for village buildings. With a superiorBuilding set, resource, capacity and villager calls
 /// are forwarded up the chain, so the shared stock lives in the topmost building's

@@ -8,6 +8,8 @@ using UnityEngine.AI;
 using UnityEngine.UI;
 
 
+public delegate void OnChangeHandler();
+
 /// <summary>
 /// Base class for a point the local player stands in. It owns the scrollable option list, the
 /// interacting player and the UI events the GUIManager subscribes to.

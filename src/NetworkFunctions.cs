@@ -101,7 +101,7 @@ public class NetworkFunctions : MonoBehaviourPun
         GameSetup gameSetup = GameObject.FindGameObjectWithTag("Manager").GetComponent<GameSetup>();
         Vector3 spawnPoint;
 
-        if (playerTeam == Team.blue)
+        if (playerTeam == Team.BLUE)
         {
             spawnPoint = gameSetup.blueSpawnPoints[Random.Range(0, gameSetup.blueSpawnPoints.Length)].position;
         }

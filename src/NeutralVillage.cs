@@ -51,7 +51,7 @@ public class NeutralVillage : Building
         woodProduction = 2;                                                     // this produces wood
         resourcesCapacity = new ResourcesAmount(1000);                          // amount of resources able to hold
 
-        ownerTeam = Team.NEUTRAL;                                               // no one owns neutral village, so it doesnt work either
+        ownerTeam = Team.NONE;                                               // no one owns neutral village, so it doesnt work either
 
         SetBuildingProduction();                                                // check which resource it produces
 
@@ -88,7 +88,7 @@ public class NeutralVillage : Building
         if (!PV.IsMine)
             return;
 
-        if (ownerTeam != Team.NEUTRAL)
+        if (ownerTeam != Team.NONE)
         {
             timer += Time.deltaTime;
             // The timer is reset to 0, not reduced by 1, so leftover time is dropped: with 0.6 s

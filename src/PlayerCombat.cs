@@ -145,7 +145,7 @@ public class PlayerCombat : MonoBehaviour
     public void ShieldBlock(int shieldLevel)
     {
         Debug.Log("IsBlocked");
-        animator.SetBool("IsBocked", true);
+        animator.SetBool("IsBlocked", true);
         playerWeapons.ApplyWeaponDamage(shieldLevel, Equipment.NONE);
     }
 

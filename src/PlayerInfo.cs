@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class PlayerInfo : MonoBehaviourPun
 {
-    public Team playerTeam = Team.NEUTRAL;
+    public Team playerTeam = Team.NONE;
     public PhotonView PV;
 
     private GameManager gameManager;
@@ -63,7 +63,7 @@ public class PlayerInfo : MonoBehaviourPun
     }
 
     /// <summary>
-    /// Any team other than BLUE, including NEUTRAL, is shown in red.
+    /// Any team other than BLUE, including NONE, is shown in red.
     /// </summary>
     void SetMinimapColor(Team team)
     {

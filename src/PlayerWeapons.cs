@@ -4,6 +4,14 @@ using System.Collections.Generic;
 using Photon.Pun;
 
 
+public enum Equipment
+{
+    SHIELD,
+    SWORD,
+    AXE,
+    NONE
+}
+
 /// <summary>
 /// Per-player equipment state. Being a struct, every assignment or return is a separate copy, so
 /// changes only stick when written back to the owning field.
