@@ -34,7 +34,7 @@ public class BuildingHealth : MonoBehaviour
 
         if (other.CompareTag("Weapon")) {
             GameObject attacker = other.GetComponent<WeaponCollider>().player;
-            if (attacker.GetComponent<PlayerInfo>().playerTeam != building.GetTeam() && (attacker.GetComponent<PlayerWeapons>().GetActiveWeapon() is WeaponAxe)) {
+            if (attacker.GetComponent<PlayerInfo>().playerTeam != (building ? building.GetTeam() : expansion.GetTeam()) && (attacker.GetComponent<PlayerWeapons>().GetActiveWeapon() is WeaponAxe)) {
                 building?.PV.RPC("RPC_DamageBuilding", RpcTarget.All, 100);
                 expansion?.PV.RPC("RPC_DamageExpansion", RpcTarget.All, 100);
                 GameObject particles = Instantiate(buildingHitParticles, transform.position, Quaternion.identity);

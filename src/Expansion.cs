@@ -40,6 +40,11 @@ public abstract class Expansion : MonoBehaviourPun
         assignedTo = building;
     }
 
+    public Team GetTeam()
+    {
+        return assignedTo.GetTeam();
+    }
+
     public virtual void SetParameters(int buildTime, int production, Building building)
     {
         assignedTo = building;

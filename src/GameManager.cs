@@ -198,36 +198,26 @@ public class GameManager : MonoBehaviour
 
     private void CheckVillagePath()
     {
-        // With fewer villages than rows a team cannot cover every row, so there is nothing to
-        // re-evaluate.
-        if (blueTeamCaptured.Count < maxRow && redTeamCaptured.Count < maxRow) { return; }
-        
-        if (blueTeamCaptured.Count >= maxRow)
+        if (PathExists(blueTeamCaptured))
         {
-            if (PathExists(blueTeamCaptured))
-            {
-                Debug.Log("Path Exists BLUE");
-                // Sent to all clients as true or false, so losing a village on the path takes
-                // destroyability away again.
-                PV.RPC("RPC_SetTownCenterDestoyable",RpcTarget.All, Team.RED, true);             
-            }
-            else
-            {
-                PV.RPC("RPC_SetTownCenterDestoyable", RpcTarget.All, Team.RED, false);
-            }
+            Debug.Log("Path Exists BLUE");
+            // Sent to all clients as true or false, so losing a village on the path takes
+            // destroyability away again.
+            PV.RPC("RPC_SetTownCenterDestoyable",RpcTarget.All, Team.RED, true);             
+        }
+        else
+        {
+            PV.RPC("RPC_SetTownCenterDestoyable", RpcTarget.All, Team.RED, false);
         }
 
-        if (redTeamCaptured.Count >= maxRow)
+        if (PathExists(redTeamCaptured))
         {
-            if (PathExists(redTeamCaptured))
-            {
-                Debug.Log("Path Exists RED");
-                PV.RPC("RPC_SetTownCenterDestoyable", RpcTarget.All, Team.BLUE, true);
-            }
-            else
-            {
-                PV.RPC("RPC_SetTownCenterDestoyable", RpcTarget.All, Team.BLUE, false);
-            }
+            Debug.Log("Path Exists RED");
+            PV.RPC("RPC_SetTownCenterDestoyable", RpcTarget.All, Team.BLUE, true);
+        }
+        else
+        {
+            PV.RPC("RPC_SetTownCenterDestoyable", RpcTarget.All, Team.BLUE, false);
         }
     }
 

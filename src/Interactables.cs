@@ -920,6 +920,97 @@ public class WeaponAP : Interactable
 
 }
 
+public class ExpansionSlot : Interactable
+{
+    private bool used = false;
+
+    void Awake()
+    {
+        this.activnessIndicator = this.transform.Find("ActivnessIndicator").gameObject.GetComponent<Renderer>();
+    }
+
+    /// <summary>
+    /// The options are priced by the building the slot belongs to: village buildings by their
+    /// buildingType, expansions by their resource.
+    /// </summary>
+    void Start()
+    {
+        PV = GetComponent<PhotonView>();
+        RegisterActionPointManagers();
+        foreach (GameObject option in Resources.LoadAll<GameObject>("Prefabs/Buildings/VillageBuildings/"))
+        {
+            if (!option.CompareTag("MainBuilding"))
+            {
+                optionList.Add(new Tuple<GameObject, ResourcesAmount>(option, assignedTo.GetExpansionPrice(option.GetComponent<Building>().buildingType)));
+            }
+        }
+        foreach (GameObject option in Resources.LoadAll<GameObject>("Prefabs/Buildings/Expansions/"))
+        {
+            optionList.Add(new Tuple<GameObject, ResourcesAmount>(option, assignedTo.GetExpansionPrice(option.GetComponent<ResourceExpansion>().resource)));
+        }
+    }
+
+    void Update()
+    {
+        if (playerInInteraction && isActive)
+        {
+            this.ProcessInput();
+        }
+    }
+
+    protected override void OnTriggerEnter(Collider other)
+    {
+        base.OnTriggerEnter(other);
+        if (playerInInteraction)
+        {
+            OnShowInformationWindow(optionList[optionListIndex]);
+            OnShowMouseWindowUI(true, true, false);
+        }
+    }
+
+    protected override void MouseWheelUP()
+    {
+        OnShowInformationWindow(optionList[optionListIndex]);
+    }
+
+    protected override void MouseWheelDOWN()
+    {
+        OnShowInformationWindow(optionList[optionListIndex]);
+    }
+
+    protected override void OnLMBPress()
+    {
+        Tuple<GameObject, ResourcesAmount> option = optionList[optionListIndex];
+        // As at the build spot, the used flag allows one build before the network destroy lands.
+        if (assignedTo.GetResources() >= option.Item2 && !used)
+        {
+            used = true;
+            assignedTo.RemoveResources(option.Item2);
+            if (option.Item1.GetComponent<Expansion>())
+            {
+                networkFunctions.CreateExpansion(option.Item1.name, transform.position, assignedToID);
+            }
+            else
+            {
+                networkFunctions.CreateBuilding(option.Item1, transform.position, "VillageBuildings");
+            }
+            assignedTo.RemoveActionPoint(this);
+
+            OnHideInformationWindow();
+            OnHideMouseWindowUI();
+            playerInInteraction.gameObject.GetComponent<PlayerCombat>().InputEnabled(true);
+            networkFunctions.DestroyObject(PV);
+        }
+    }
+
+    public void OnDestroy()
+    {
+        if (playerInInteraction)
+            playerInInteraction.gameObject.GetComponent<PlayerWeapons>().InputEnabled(true);
+        playerInInteraction = null;
+    }
+}
+
 public class Blacksmith : Building
 {
     public Blacksmith()

@@ -78,7 +78,8 @@ public class NeutralVillage : Building
         minimapIcon = transform.Find("MinimapIcon").GetComponent<Renderer>();
 
         gameManager = GameObject.FindGameObjectWithTag("Manager").GetComponent<GameManager>();
-        gameManager.AddVillage(this);
+        if (PhotonNetwork.IsMasterClient)
+            gameManager.AddVillage(this);
     }
 
     private void Update()

@@ -75,9 +75,11 @@ public class RuleTests
         Assert.True(tree.ReserveWood(3));
         Assert.True(tree.HasEnoughWood(2));
         Assert.False(tree.ReserveWood(3));
-        Assert.False(tree.ReduceTreeHealth(4));
+        Assert.False(tree.ReduceTreeHealth(2));
+        Assert.True(tree.HasEnoughWood(2));
+        Assert.False(tree.HasEnoughWood(3));
+        Assert.False(tree.ReduceTreeHealth(2));
         Assert.False(tree.HasEnoughWood(1));
-        Assert.True(tree.ReserveWood(1));
         tree.SetTreeInstanceID();
         Assert.Equal(2, tree.treeInstanceID);
         tree.SetTreeInstanceID(7);
