@@ -247,7 +247,7 @@ public static class GameScene
     {
         foreach (var name in path.Split('/'))
         {
-            root = Node(root, name);
+            root = root.transform.Find(name)?.gameObject ?? Node(root, name);
         }
         return root;
     }

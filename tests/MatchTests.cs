@@ -29,6 +29,8 @@ public class MatchTests
         Send(s[1], "hold w", "wait 6.35", "release w");
         s[0].WaitFor(@"^player x=50\.00 y=0\.00 z=49\.\d+ heading=0$");
         s[1].WaitFor(@"^player x=50\.00 y=0\.00 z=5[01]\.\d+ heading=180$");
+        Send(s[0], "wait 0.5");
+        Send(s[1], "wait 0.5");
         return s;
     }
 
@@ -62,6 +64,8 @@ public class MatchTests
         s[0].WaitFor(@"^object MainCamera x=50\.00 y=2\.00 z=4[56]\.\d+", showName: "MainCamera");
         s[0].WaitFor(@"^object MinimapCamera x=50\.00 y=50\.00 z=100\.00", showName: "MinimapCamera");
         Send(s[0], "hold w", "wait 0.5", "release w");
+        s[0].WaitFor(@"^player x=50\.00 y=0\.00 z=49\.\d+ heading=0$");
+        Send(s[1], "wait 0.5");
         Swing(s[1], 1);
         s[0].WaitFor("HealthSlider = color=red fill=0.9$");
     }
@@ -73,8 +77,9 @@ public class MatchTests
         Send(s[0], "hold w", "wait 0.5", "release w");
         Swing(s[0], 2);
         s[0].WaitFor("PersonalResources/Resources/Wood/Ammount = 10$");
-        Swing(s[0], 99);
+        Swing(s[0], 98);
         s[0].WaitFor("PersonalResources/Resources/Wood/Ammount = 500$", 60);
+        Send(s[0], "wait 1.5");
         Swing(s[0], 2);
         s[0].WaitFor("PersonalResources/Resources/Wood/Ammount = 500$");
     }
@@ -121,6 +126,7 @@ public class MatchTests
         Send(s[0], "hold w", "wait 6.35", "release w");
         s[1].WaitFor(@"^player x=50\.00 y=0\.00 z=5[01]\.\d+ heading=180$");
         s[0].WaitFor(@"^player x=50\.00 y=0\.00 z=49\.\d+ heading=0$");
+        Send(s[1], "wait 0.5");
         Swing(s[1], 1);
         s[1].WaitFor(Hud + "Axe/Amount = 9$");
         Send(s[0], "scroll 1");

@@ -62,7 +62,14 @@ namespace PhotonServer
             {
                 lock (gate)
                 {
-                    Handle(c, frame);
+                    try
+                    {
+                        Handle(c, frame);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.Error.WriteLine("bad message from " + c.Nick + ": " + e.Message);
+                    }
                 }
             }
             lock (gate)

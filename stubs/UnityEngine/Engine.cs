@@ -247,17 +247,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (Coroutine co in coroutines)
-            {
-                if (co.owner == (object)owner)
-                {
-                    co.done = true;
-                }
-            }
-        }
-
         private static void Advance(Coroutine co)
         {
             while (!co.done)
@@ -464,12 +453,14 @@ namespace UnityEngine
                 Debug.LogError("Scene " + index + " is not registered");
                 return;
             }
-            foreach (GameObject root in Roots())
+            for (int pass = 0; pass < 10; pass++)
             {
-                if (!root.keepOnLoad)
+                List<GameObject> doomed = new List<GameObject>(Roots()).FindAll(root => !root.keepOnLoad);
+                if (doomed.Count == 0)
                 {
-                    DestroyNow(root);
+                    break;
                 }
+                doomed.ForEach(DestroyNow);
             }
             activeScene = new Scene(scene.name, scene.index);
             int from = components.Count;

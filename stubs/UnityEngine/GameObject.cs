@@ -241,11 +241,6 @@ namespace UnityEngine
         {
             return Engine.StartCoroutine(this, routine);
         }
-
-        public void StopAllCoroutines()
-        {
-            Engine.StopCoroutines(this);
-        }
     }
 
     public sealed class Coroutine
@@ -263,11 +258,7 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
 

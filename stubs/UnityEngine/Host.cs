@@ -61,26 +61,9 @@ namespace UnityEngine
             return GetKey(key.ToString());
         }
 
-        public static bool GetKeyDown(string name)
-        {
-            string k = Normalize(name);
-            return held.Contains(k) && !previous.Contains(k);
-        }
-
         public static bool GetKeyDown(KeyCode key)
         {
-            return GetKeyDown(key.ToString());
-        }
-
-        public static bool GetKeyUp(string name)
-        {
-            string k = Normalize(name);
-            return !held.Contains(k) && previous.Contains(k);
-        }
-
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return GetKeyUp(key.ToString());
+            return Down(key.ToString());
         }
 
         public static bool GetMouseButton(int button)
@@ -90,12 +73,19 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button)
         {
-            return GetKeyDown("mouse" + button);
+            return Down("mouse" + button);
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return GetKeyUp("mouse" + button);
+            string k = "mouse" + button;
+            return !held.Contains(k) && previous.Contains(k);
+        }
+
+        private static bool Down(string name)
+        {
+            string k = Normalize(name);
+            return held.Contains(k) && !previous.Contains(k);
         }
 
         public static float GetAxis(string axisName)

@@ -1,6 +1,5 @@
 // Stand-in for Unity's engine core objects: only the members the scripts and the host call.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -15,11 +14,6 @@ namespace UnityEngine
         {
             get => objectName;
             set => objectName = value ?? "";
-        }
-
-        public int GetInstanceID()
-        {
-            return id;
         }
 
         public override string ToString()

@@ -137,11 +137,6 @@ namespace UnityEngine
             localRot = localRot * Quaternion.AngleAxis(angle, axis);
         }
 
-        public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, Vector3.up);
-        }
-
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             Vector3 direction = worldPosition - position;
