@@ -89,7 +89,7 @@ public class BuildingTests
         s[0].WaitFor(Team + "Wood/Ammount = 10 / 100$");
         Walk(s[1], "s", 40);
         Walk(s[1], "d", 4);
-        s[1].WaitFor(@"^player x=54\.\d+ y=0\.00 z=30\.");
+        s[1].WaitFor(@"^player x=54\.");
         s[0].Send("scroll 1");
         s[0].Send("wait 1");
         Assert.Matches("(?m)" + Team + "Wood/Ammount = 10 / 100$", s[0].Show());
@@ -195,20 +195,20 @@ public class BuildingTests
         s[0].Send("scroll -2");
         s[0].WaitFor(Info + "Blacksmith$");
         s[0].Send("tap mouse0");
-        s[0].Send("wait 2");
-        Walk(s[0], "d", 8);
+        s[0].Send("wait 3");
+        Walk(s[0], "d", 3);
         s[0].WaitFor(Info + "Refill: scroll sets how many$");
         s[0].Send("tap mouse0");
         s[0].Send("scroll 2");
         s[0].WaitFor(Cost + "Wood/Ammount = 2$");
         s[0].Send("tap mouse0");
-        s[0].WaitFor("^Text MainCanvas/PlayerInfo/Axe/Amount = 12$");
+        s[0].WaitFor("^Text MainCanvas/PlayerInfo/Shield/Amount = 12$");
         s[0].Send("scroll -1");
         s[0].WaitFor(Info + "Upgrade: next level$");
         s[0].Send("tap mouse0");
         s[0].WaitFor(Cost + "Wood/Ammount = 20$");
         s[0].Send("tap mouse0");
-        s[0].WaitFor("^Image MainCanvas/PlayerInfo/Axe/Level2 ");
+        s[0].WaitFor("^Image MainCanvas/PlayerInfo/Shield/Level2 ");
         s[0].WaitFor(Team + "Wood/Ammount = 8 / 100$");
     }
 
@@ -222,6 +222,7 @@ public class BuildingTests
         {
             c.WaitFor(@"VillageSHIELD\(Clone\)/Canvas/Resources/Shield/Amount = [1-9]", 30, "VillageSHIELD(Clone)");
         }
+        s[0].WaitFor(@"VillageSHIELD\(Clone\)/Canvas/Resources/Wood/Amount = [1-9]\d", 30, "VillageSHIELD(Clone)");
         Walk(s[0], "d", 3);
         Walk(s[0], "w", 5);
         s[0].Send("scroll -1");

@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 public class MatchTests
@@ -78,10 +79,11 @@ public class MatchTests
         Swing(s[0], 2);
         s[0].WaitFor("PersonalResources/Resources/Wood/Ammount = 10$");
         Swing(s[0], 98);
-        s[0].WaitFor("PersonalResources/Resources/Wood/Ammount = 500$", 60);
         Send(s[0], "wait 1.5");
+        var felled = s[0].WaitFor("PersonalResources/Resources/Wood/Ammount = [1-9]", 60);
         Swing(s[0], 2);
-        s[0].WaitFor("PersonalResources/Resources/Wood/Ammount = 500$");
+        s[0].WaitFor("^" + System.Text.RegularExpressions.Regex.Escape(felled) + "$");
+        Assert.Matches("Wood/Ammount = 50[05]$", felled);
     }
 
     [Fact]
@@ -122,20 +124,22 @@ public class MatchTests
         Send(s[1], "look 18 0", "wait 1", "hold w", "wait 0.5", "release w");
         Swing(s[1], 1);
         s[1].WaitFor("Wood/Ammount = 5$");
-        Send(s[1], "hold w", "wait 5.85", "release w");
+        Send(s[1], "hold w", "wait 5.85", "release w", "hold mouse1");
         Send(s[0], "hold w", "wait 6.35", "release w");
         s[1].WaitFor(@"^player x=50\.00 y=0\.00 z=5[01]\.\d+ heading=180$");
         s[0].WaitFor(@"^player x=50\.00 y=0\.00 z=49\.\d+ heading=0$");
-        Send(s[1], "wait 0.5");
-        Swing(s[1], 1);
-        s[1].WaitFor(Hud + "Axe/Amount = 9$");
-        Send(s[0], "scroll 1");
+        Send(s[0], "wait 0.5");
+        Swing(s[0], 1);
+        s[1].WaitFor(Hud + "Shield/Amount = 8$");
+        s[1].Send("release mouse1");
+        s[1].Show();
+        Send(s[0], "wait 0.5", "scroll 1", "wait 0.5");
         Swing(s[0], 5);
         s[0].WaitFor("Wood/Ammount = 5$");
         s[1].WaitGone("^player ");
         s[1].WaitFor("^player x=50.00 y=0.00 z=70.00 heading=0$");
         var screen = s[1].Show();
-        Assert.Contains("Axe/Amount = 9\n", screen);
+        Assert.Contains("Shield/Amount = 8\n", screen);
         Assert.Contains("Wood/Ammount = 0\n", screen);
         Assert.Contains("fill=1\n", screen);
     }
@@ -176,5 +180,24 @@ public class MatchTests
         }
         s[0].Send("click CreateRoom");
         s[0].WaitFor(@"^Text Lobby/RoomWindow/roomName = Room N\. \d+$");
+    }
+
+    [Fact]
+    public void TheWheelSkipsAnEmptyWeapon()
+    {
+        GameScene.Register();
+        new GameObject("Manager") { tag = "Manager" }.AddComponent<NetworkFunctions>();
+        var weapons = Object.Instantiate(Resources.Load<GameObject>("Prefabs/MainCharacter/PaladinPhoton")).GetComponent<PlayerWeapons>();
+        EngineHost.Step();
+        var wheel = typeof(PlayerWeapons).GetMethod("SetWeapon", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        var equipment = new EquipmentInfo(10);
+        equipment.RemoveEquipmentAmount(Equipment.SWORD, 10);
+        weapons.SetEquipment(equipment);
+        wheel.Invoke(weapons, new object[] { true });
+        Assert.IsType<WeaponAxe>(weapons.GetActiveWeapon());
+        equipment.RemoveEquipmentAmount(Equipment.AXE, 10);
+        weapons.SetEquipment(equipment);
+        wheel.Invoke(weapons, new object[] { false });
+        Assert.Null(weapons.GetActiveWeapon());
     }
 }

@@ -234,6 +234,10 @@ namespace UnityEngine
             {
                 return;
             }
+            if (a.isTrigger && !b.isTrigger)
+            {
+                (a, b) = (b, a);
+            }
             Engine.SendToObject(a.gameObject, message, b);
             if (!a || !b)
             {
