@@ -112,7 +112,7 @@ public static class BuildingPrefabs
         Face(building, name);
         GameObject health = Child(building, "Health");
         health.AddComponent<BuildingHealth>().buildingHitParticles = particles;
-        Trigger(health, 4);
+        Trigger(health, 6);
     }
 
     private static void Face(GameObject target, string info)

@@ -78,8 +78,7 @@ public class NeutralVillage : Building
         minimapIcon = transform.Find("MinimapIcon").GetComponent<Renderer>();
 
         gameManager = GameObject.FindGameObjectWithTag("Manager").GetComponent<GameManager>();
-        if (PhotonNetwork.IsMasterClient)
-            gameManager.AddVillage(this);
+        gameManager.AddVillage(this);
     }
 
     private void Update()
