@@ -329,7 +329,7 @@ public class BuildingTests
     /// <summary>
     /// Runs frames in this process until the condition holds (at most a minute of game time).
     /// </summary>
-    public static void Until(Func<bool> done)
+    internal static void Until(Func<bool> done)
     {
         for (int i = 0; i < 3000 && !done(); i++)
         {

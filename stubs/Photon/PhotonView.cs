@@ -52,24 +52,6 @@ namespace Photon.Pun
 
         public object[] InstantiationData { get; internal set; }
 
-        public Player Owner
-        {
-            get
-            {
-                if (ownerActor == 0)
-                {
-                    return null;
-                }
-                if (ownerActor == PhotonNetwork.LocalPlayer.ActorNumber)
-                {
-                    return PhotonNetwork.LocalPlayer;
-                }
-                Player owner = null;
-                PhotonNetwork.CurrentRoom?.Players.TryGetValue(ownerActor, out owner);
-                return owner;
-            }
-        }
-
         public bool IsMine => ownerActor == 0 ? PhotonNetwork.IsMasterClient : ownerActor == PhotonNetwork.LocalPlayer.ActorNumber;
 
         internal static IEnumerable<PhotonView> All => views.Values.ToList();
@@ -157,19 +139,6 @@ namespace Photon.Pun
 
     public class MonoBehaviourPun : MonoBehaviour
     {
-        PhotonView view;
-
-        public PhotonView photonView
-        {
-            get
-            {
-                if (view == null)
-                {
-                    view = GetComponent<PhotonView>();
-                }
-                return view;
-            }
-        }
     }
 
     public class MonoBehaviourPunCallbacks : MonoBehaviourPun, ILobbyCallbacks

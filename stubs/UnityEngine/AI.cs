@@ -12,14 +12,6 @@ namespace UnityEngine.AI
         private Vector3 target;
         private bool hasTarget;
 
-        public Vector3 destination
-        {
-            get => hasTarget ? target : transform.position;
-            set => SetDestination(value);
-        }
-
-        public bool hasPath => hasTarget;
-
         public float remainingDistance
         {
             get

@@ -1,14 +1,10 @@
-// Stand-in for Unity's events: runtime listeners plus persistent calls that survive Instantiate.
+// Stand-in for Unity's events: persistent calls that survive Instantiate.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-
-    public delegate void UnityAction<T0>(T0 arg0);
-
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     public abstract class UnityEventBase
@@ -71,33 +67,17 @@ namespace UnityEngine.Events
 
     public class UnityEvent : UnityEventBase
     {
-        private UnityAction calls;
-
-        public void AddListener(UnityAction call)
-        {
-            calls += call;
-        }
-
         public void Invoke()
         {
             InvokePersistent(null, false);
-            calls?.Invoke();
         }
     }
 
     public class UnityEvent<T0> : UnityEventBase
     {
-        private UnityAction<T0> calls;
-
-        public void AddListener(UnityAction<T0> call)
-        {
-            calls += call;
-        }
-
         public void Invoke(T0 arg0)
         {
             InvokePersistent(arg0, true);
-            calls?.Invoke(arg0);
         }
     }
 }

@@ -174,12 +174,6 @@ namespace UnityEngine
             set => owner.name = value;
         }
 
-        public string tag
-        {
-            get => owner.tag;
-            set => owner.tag = value;
-        }
-
         internal void SetOwner(GameObject go)
         {
             owner = go;

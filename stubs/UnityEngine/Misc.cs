@@ -19,11 +19,6 @@ namespace UnityEngine
             events = list.ToArray();
         }
 
-        public bool GetBool(string name)
-        {
-            return bools.TryGetValue(name, out bool value) && value;
-        }
-
         public void SetBool(string name, bool value)
         {
             bool old = bools.TryGetValue(name, out bool previous) && previous;
@@ -38,11 +33,6 @@ namespace UnityEngine
                     }
                 }
             }
-        }
-
-        public float GetFloat(string name)
-        {
-            return floats.TryGetValue(name, out float value) ? value : 0f;
         }
 
         public void SetFloat(string name, float value)
@@ -173,8 +163,7 @@ namespace UnityEngine
     public enum CursorLockMode
     {
         None,
-        Locked,
-        Confined
+        Locked
     }
 
     public static class Cursor
@@ -186,13 +175,7 @@ namespace UnityEngine
     {
         None = 0,
         Escape = 27,
-        A = 97,
-        D = 100,
-        S = 115,
-        W = 119,
         KeypadEnter = 271,
-        LeftShift = 304,
-        Mouse0 = 323,
-        Mouse1 = 324
+        LeftShift = 304
     }
 }

@@ -93,11 +93,6 @@ namespace UnityEngine
         {
             return (T)Engine.Clone(original, null, position, rotation);
         }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Engine.Clone(original, parent, position, rotation);
-        }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -9,13 +9,6 @@ namespace UnityEngine
         public Vector3 center;
         public Vector3 extents;
 
-        public Bounds(Vector3 center, Vector3 size)
-        {
-            this.center = center;
-            extents = size * 0.5f;
-        }
-
-        public Vector3 size => extents * 2f;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
 
@@ -37,22 +30,6 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        private int mask;
-
-        public int value
-        {
-            get => mask;
-            set => mask = value;
-        }
-
-        public static implicit operator int(LayerMask layerMask) => layerMask.mask;
-
-        public static implicit operator LayerMask(int intVal)
-        {
-            LayerMask result;
-            result.mask = intVal;
-            return result;
-        }
     }
 
     public abstract class Collider : Component
