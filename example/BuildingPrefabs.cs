@@ -1,3 +1,4 @@
+// The village buildings, expansions, action points with their options, and the villager.
 using System;
 using Photon.Pun;
 using UnityEngine;

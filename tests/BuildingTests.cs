@@ -513,6 +513,36 @@ public class LocalBuildingTests : IClassFixture<LocalRoom>
         Assert.Equal(900, center.GetResource(Resource.AXE));
     }
 
+    /// <summary>
+    /// A shield wears only when the attacker outranks it; a weapon blocked by a shield is spared
+    /// only by a positive difference of levels.
+    /// </summary>
+    [Fact]
+    public void WeaponsWearByLevel()
+    {
+        room.Game(new Vector3(50, 0, 10));
+        PlayerWeapons weapons = GameObject.FindWithTag("Player").GetComponent<PlayerWeapons>();
+        weapons.ApplyShieldDamage(Equipment.AXE, 1);
+        weapons.ApplyShieldDamage(Equipment.SWORD, 1);
+        Assert.Equal(7, weapons.GetEquipment().shieldAmount);
+        weapons.UpgradeEquipment(Equipment.SHIELD);
+        weapons.UpgradeEquipment(Equipment.SHIELD);
+        weapons.ApplyShieldDamage(Equipment.AXE, 1);
+        weapons.ApplyShieldDamage(Equipment.SWORD, 1);
+        weapons.ApplyShieldDamage(Equipment.AXE, 2);
+        Assert.Equal(6, weapons.GetEquipment().shieldAmount);
+        weapons.ApplyWeaponDamage(2, Equipment.AXE);
+        Assert.Equal(8, weapons.GetEquipment().axeAmount);
+        weapons.UpgradeEquipment(Equipment.SWORD);
+        weapons.UpgradeEquipment(Equipment.SWORD);
+        weapons.ApplyWeaponDamage(2, Equipment.SWORD);
+        weapons.UpgradeEquipment(Equipment.AXE);
+        weapons.UpgradeEquipment(Equipment.AXE);
+        weapons.ApplyWeaponDamage(1, Equipment.AXE);
+        Assert.Equal(9, weapons.GetEquipment().swordAmount);
+        Assert.Equal(8, weapons.GetEquipment().axeAmount);
+    }
+
     [Fact]
     public void StorageUpgradesEndWithTheirCosts()
     {
