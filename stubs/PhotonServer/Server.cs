@@ -158,10 +158,7 @@ namespace PhotonServer
                         w.Write(room.Open);
                         w.Write(room.Visible);
                     });
-                    foreach (var p in room.Players.Where(p => p != c))
-                    {
-                        Send(p, props);
-                    }
+                    SendOthers(room, c, props);
                     ListChanged(room);
                     break;
                 }
@@ -198,10 +195,7 @@ namespace PhotonServer
                 Send(room.Master, frame);
                 return;
             }
-            foreach (var p in room.Players.Where(p => p != c))
-            {
-                Send(p, frame);
-            }
+            SendOthers(room, c, frame);
         }
 
         static void Enter(Client c, Room room)
@@ -233,10 +227,7 @@ namespace PhotonServer
                 w.Write(c.Actor);
                 w.Write(c.Nick);
             });
-            foreach (var p in room.Players.Where(p => p != c))
-            {
-                Send(p, entered);
-            }
+            SendOthers(room, c, entered);
             ListChanged(room);
             Counts();
         }
@@ -316,6 +307,14 @@ namespace PhotonServer
         static void Send(Client c, Op op, Action<BinaryWriter> fields)
         {
             Send(c, Wire.Frame(op, fields));
+        }
+
+        static void SendOthers(Room room, Client c, byte[] frame)
+        {
+            foreach (var p in room.Players.Where(p => p != c))
+            {
+                Send(p, frame);
+            }
         }
 
         static void Send(Client c, byte[] frame)

@@ -143,11 +143,7 @@ namespace UnityEngine
             }
             try
             {
-                object result = m.Invoke(target, m.GetParameters().Length == 1 ? new[] { arg } : null);
-                if (result is IEnumerator routine && target is MonoBehaviour owner)
-                {
-                    StartCoroutine(owner, routine);
-                }
+                m.Invoke(target, m.GetParameters().Length == 1 ? new[] { arg } : null);
             }
             catch (TargetInvocationException e)
             {
@@ -249,45 +245,17 @@ namespace UnityEngine
 
         private static void Advance(Coroutine co)
         {
-            while (!co.done)
+            try
             {
-                IEnumerator top = co.stack.Peek();
-                bool more;
-                try
-                {
-                    more = top.MoveNext();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogError(e);
-                    co.done = true;
-                    return;
-                }
-                if (!more)
-                {
-                    co.stack.Pop();
-                    if (co.stack.Count == 0)
-                    {
-                        co.done = true;
-                    }
-                    continue;
-                }
-                switch (top.Current)
-                {
-                    case WaitForSeconds w:
-                        co.resumeAt = Time.time + w.seconds;
-                        return;
-                    case Coroutine other:
-                        co.waitFor = other;
-                        return;
-                    case IEnumerator nested:
-                        co.stack.Push(nested);
-                        continue;
-                    default:
-                        co.resumeAt = Time.time;
-                        return;
-                }
+                co.done = !co.routine.MoveNext();
             }
+            catch (Exception e)
+            {
+                Debug.LogError(e);
+                co.done = true;
+                return;
+            }
+            co.resumeAt = Time.time + (co.routine.Current is WaitForSeconds w ? w.seconds : 0f);
         }
 
         private static void StepCoroutines()
@@ -298,14 +266,6 @@ namespace UnityEngine
                 {
                     co.done = true;
                     continue;
-                }
-                if (co.waitFor != null)
-                {
-                    if (!co.waitFor.done)
-                    {
-                        continue;
-                    }
-                    co.waitFor = null;
                 }
                 if (Time.time + 1e-4f >= co.resumeAt)
                 {

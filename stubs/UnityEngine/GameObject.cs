@@ -240,15 +240,14 @@ namespace UnityEngine
     public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal readonly IEnumerator routine;
         internal float resumeAt;
-        internal Coroutine waitFor;
         internal bool done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            stack.Push(routine);
+            this.routine = routine;
         }
     }
 

@@ -99,7 +99,7 @@ namespace UnityEngine
         }
     }
 
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
         public float x;
         public float y;
@@ -308,26 +308,6 @@ namespace UnityEngine
             Vector3 u = new Vector3(q.x, q.y, q.z);
             Vector3 t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
-        }
-
-        public bool Equals(Quaternion other)
-        {
-            return x == other.x && y == other.y && z == other.z && w == other.w;
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Quaternion q && Equals(q);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(x, y, z, w);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
         }
     }
 
