@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics: colliders as world axis-aligned boxes, trigger messages and overlap queries, no collision response.
+// Stand-in for Unity's physics: colliders as world axis-aligned boxes, trigger messages (only where a Rigidbody on either side or an ancestor takes part) and overlap queries, no collision response.
 using System;
 using System.Collections.Generic;
 
@@ -153,9 +153,11 @@ namespace UnityEngine
         {
             List<Collider> colliders = LiveColliders();
             Bounds[] boxes = new Bounds[colliders.Count];
+            bool[] bodies = new bool[colliders.Count];
             for (int i = 0; i < colliders.Count; i++)
             {
                 boxes[i] = colliders[i].bounds;
+                bodies[i] = HasBody(colliders[i]);
             }
             HashSet<Collider> live = new HashSet<Collider>(colliders);
             HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
@@ -166,7 +168,7 @@ namespace UnityEngine
                 {
                     Collider a = colliders[i];
                     Collider b = colliders[j];
-                    if (!a.isTrigger && !b.isTrigger)
+                    if ((!a.isTrigger && !b.isTrigger) || (!bodies[i] && !bodies[j]))
                     {
                         continue;
                     }
@@ -203,6 +205,18 @@ namespace UnityEngine
             {
                 Send(a, b, "OnTriggerExit");
             }
+        }
+
+        private static bool HasBody(Collider collider)
+        {
+            for (Transform t = collider.transform; t != null; t = t.parentTransform)
+            {
+                if (t.gameObject.GetComponent<Rigidbody>())
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private static void Send(Collider a, Collider b, string message)
