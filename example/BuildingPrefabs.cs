@@ -27,7 +27,7 @@ public static class BuildingPrefabs
                 {
                     Host.Set(point, "resource", resource);
                     Host.Set(point, "equipment", equipment);
-                    Costs(point.gameObject, "UpgradeCosts", "20^0^0^0", "40^0^0^0", "60^0^0^0");
+                    Costs(point.gameObject, "UpgradeCosts", "20^0^0^0", "40^0^0^0");
                     Costs(point.gameObject, "RefillCosts", "1^0^0^0", "2^0^0^0", "3^0^0^0");
                 });
             }
@@ -80,7 +80,7 @@ public static class BuildingPrefabs
             GameObject markers = Child(building, "ActionPoints");
             for (int i = 0; i < points.Length; i++)
             {
-                Child(markers, points[i]).transform.position = new Vector3(3 + 2.5f * i, 0, 0);
+                Child(markers, points[i]).transform.position = new Vector3(3 + 3.5f * i, 0, 0);
             }
             return building;
         });

@@ -215,6 +215,13 @@ public class BuildingTests
         s[0].Send("tap mouse0");
         s[0].WaitFor("^Image MainCanvas/PlayerInfo/Shield/Level2 ");
         s[0].WaitFor(Shared + "Wood/Ammount = 8 / 100$");
+        Walk(s[0], "d", 3.5);
+        s[0].WaitFor(Info + "Refill: scroll sets how many$");
+        Walk(s[0], "d", 3.5);
+        s[0].Send("tap mouse0");
+        s[0].Send("scroll 1");
+        s[0].Send("tap mouse0");
+        s[0].WaitFor("^Text MainCanvas/PlayerInfo/Axe/Amount = 11$");
     }
 
     [Fact]
