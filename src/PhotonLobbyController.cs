@@ -224,7 +224,8 @@ public class PhotonLobbyController : MonoBehaviourPunCallbacks, ILobbyCallbacks
         }
 
         // Each entry is one changed room, not the full list. roomsList index i is used as child i
-        // of lobbyRoomListing, so both must change together.
+        // of lobbyRoomListing, so both must change together, and a button is removed at once
+        // rather than at the end of the frame.
         foreach (RoomInfo room in roomList)
         {
             
@@ -244,15 +245,14 @@ public class PhotonLobbyController : MonoBehaviourPunCallbacks, ILobbyCallbacks
                 if (room.PlayerCount == 0 || room.PlayerCount == room.MaxPlayers)
                 {
                     roomsList.RemoveAt(tempIndex);
-                    Destroy(lobbyRoomListing.transform.GetChild(tempIndex).gameObject);
+                    DestroyImmediate(lobbyRoomListing.transform.GetChild(tempIndex).gameObject);
                 }
                 else if (room.PlayerCount != roomsList[tempIndex].PlayerCount)
                 {
                     // A changed player count moves the room to the end of both lists, keeping
                     // their indices aligned.
                     roomsList.RemoveAt(tempIndex);
-                    Destroy(lobbyRoomListing.transform.GetChild(tempIndex).gameObject);
-                    roomsList.Add(room);
+                    DestroyImmediate(lobbyRoomListing.transform.GetChild(tempIndex).gameObject);
                     ListRoom(room);
                 }
 
@@ -262,7 +262,6 @@ public class PhotonLobbyController : MonoBehaviourPunCallbacks, ILobbyCallbacks
                 if (room.PlayerCount == 0 || room.PlayerCount == room.MaxPlayers)
                     continue;
 
-                roomsList.Add(room);
                 ListRoom(room);
             }
         }
@@ -273,9 +272,10 @@ public class PhotonLobbyController : MonoBehaviourPunCallbacks, ILobbyCallbacks
     private void ListRoom(RoomInfo room)
     {
 
-        // Closed or hidden rooms get no button.
+        // Closed or hidden rooms get no button and are not added to roomsList.
         if (room.IsOpen && room.IsVisible)
         {
+            roomsList.Add(room);
 
             GameObject tempListing = Instantiate(Resources.Load<GameObject>("Prefabs/Menu/Room"),
                                                  lobbyRoomListing.transform);
@@ -395,8 +395,8 @@ public class PhotonLobbyController : MonoBehaviourPunCallbacks, ILobbyCallbacks
             return;
 
         playersRoomList.RemoveAt(position);
-        Destroy(roomPlayersListing.gameObject.transform.GetChild(position).gameObject);
-        Destroy(roomPlayersOption.gameObject.transform.GetChild(position).gameObject);
+        DestroyImmediate(roomPlayersListing.gameObject.transform.GetChild(position).gameObject);
+        DestroyImmediate(roomPlayersOption.gameObject.transform.GetChild(position).gameObject);
 
         // After removal, the first options row is taken as the master's and recolored.
         var master = roomPlayersOption.gameObject.transform.GetChild(0).gameObject.GetComponent<PlayerRoomOptions>();

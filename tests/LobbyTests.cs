@@ -60,6 +60,12 @@ public class LobbyTests
         s[1].WaitFor("^Text Lobby/LobbyWindow/playersInLobby = ");
         s[0].WaitGone("= Bob$");
         s[0].WaitFor("^Button Lobby/RoomWindow/startGameButton = disabled$");
+        s[1].WaitFor(@"lobbyRoomListing/Room\(Clone\)/Size = Player \(s\) in room - 1/2$");
+        s[1].Send("click Room(Clone)");
+        s[1].WaitFor(@"PlayerOptions\(Clone\)/Name = Alice$");
+        s[0].Send("click LeaveRoom");
+        s[1].WaitGone("= Alice$");
+        s[1].WaitFor(@"PlayerOptions\(Clone\)/Team = color=blue");
     }
 
     [Fact]

@@ -300,7 +300,7 @@ namespace UnityEngine
             }
         }
 
-        private static void DestroyNow(Object obj)
+        internal static void DestroyNow(Object obj)
         {
             if (obj is null || obj.destroyed)
             {

@@ -58,6 +58,11 @@ namespace UnityEngine
             Engine.ScheduleDestroy(obj, t);
         }
 
+        public static void DestroyImmediate(Object obj)
+        {
+            Engine.DestroyNow(obj);
+        }
+
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
