@@ -31,7 +31,11 @@ public class PlayerCombat : MonoBehaviour
         inputEnabled = PV.IsMine;
     }
 
-    void FixedUpdate()
+    /// <summary>
+    /// Runs once per frame, so one-frame button events are not missed, and after PlayerWeapons'
+    /// Update, so the next physics step sees the weapon collider as set here.
+    /// </summary>
+    void LateUpdate()
     {
         if (inputEnabled)
         {
@@ -58,7 +62,7 @@ public class PlayerCombat : MonoBehaviour
             return;
         }
 
-        // While the left button is held, the weapon collider is enabled every physics step.
+        // While the left button is held, the weapon collider is enabled every frame.
         // Releasing it clears all attack flags and disables the collider.
         if (Input.GetMouseButton(0) && playerWeapons.GetActiveWeapon() != null)
         {
@@ -67,11 +71,10 @@ public class PlayerCombat : MonoBehaviour
             if (playerWeapons.GetActiveWeapon() is WeaponAxe)
             {
                 SetAnimatorAttack(AttackState.UP);
-                return;
             }
             // The first held key in the order W, A, S, D picks the attack, so holding W and D
             // gives UP.
-            if (Input.GetKey("w"))
+            else if (Input.GetKey("w"))
             {
                 SetAnimatorAttack(AttackState.UP);
             }

@@ -11,6 +11,7 @@ public class WeaponCollider : MonoBehaviour
     public GameObject player;
     public Collider weaponCollider;
     private int timer;
+    private int hitFrame = -1;
 
 
 
@@ -23,9 +24,13 @@ public class WeaponCollider : MonoBehaviour
         weaponCollider.enabled = true;
     }
 
+    /// <summary>
+    /// A weapon that switched itself off on a contact still counts as active for the rest of
+    /// that frame, so the other side of the contact sees the hit whichever is told first.
+    /// </summary>
     public bool IsActive()
     {
-        return weaponCollider.enabled;
+        return weaponCollider.enabled || hitFrame == Time.frameCount;
     }
 
     /// <summary>
@@ -41,6 +46,7 @@ public class WeaponCollider : MonoBehaviour
     /// </summary>
     private void OnTriggerEnter(Collider other)
     {
+        hitFrame = Time.frameCount;
         weaponCollider.enabled = false;
         playerWeapons.WeaponCollision(other);
     }

@@ -225,10 +225,6 @@ namespace UnityEngine
             {
                 return;
             }
-            if (a.isTrigger && !b.isTrigger)
-            {
-                (a, b) = (b, a);
-            }
             Engine.SendToObject(a.gameObject, message, b);
             if (!a || !b)
             {
