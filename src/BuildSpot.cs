@@ -40,7 +40,7 @@ public class BuildSpot : Interactable
             optionList.Add(new Tuple<GameObject, ResourcesAmount>(townCenterBlue, price));
     }
 
-    void FixedUpdate()
+    void Update()
     {
         if(playerInInteraction)
         {

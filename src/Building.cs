@@ -277,6 +277,7 @@ public abstract class Building : MonoBehaviourPun
         if(superiorBuilding)
         {
             superiorBuilding.AddResources(resources);
+            return;
         }
         
         buildingResources.AddResources(resources);

@@ -414,7 +414,9 @@ public abstract class UpgradeAP : Interactable
         base.OnTriggerEnter(other);
         if (playerInInteraction)
         {
-            OnShowInformationWindow(new Tuple<GameObject, ResourcesAmount>(this.gameObject, upgradeCost[numberOfUpgrades]));
+            // As in Upgrade, no price is shown once every listed cost has been used.
+            if (numberOfUpgrades < upgradeCost.Count)
+                OnShowInformationWindow(new Tuple<GameObject, ResourcesAmount>(this.gameObject, upgradeCost[numberOfUpgrades]));
             OnShowMouseWindowUI(false, true, true);
         }
     }
@@ -624,6 +626,8 @@ public class VillagersAP : Interactable
     protected override void OnLMBPress()
     {
         if (villagersToCreate == 0) return;
+        // Paid here, on the client whose player chose the villagers, so the price is paid once.
+        assignedTo.RemoveResources(currentBuyCost);
         // The master client's actor number is sent because PUN lets only the master client
         // instantiate scene objects. Every client queues the villagers, but only the master will
         // spawn them.
@@ -633,6 +637,17 @@ public class VillagersAP : Interactable
     protected override void OnRMBPress()
     {
         if (villagersQueue.Count == 0) return;
+        // A refund goes to the building if it fits within capacity, and otherwise to the local
+        // player's resources. Paid here, on the client that takes the villager back, so it is paid
+        // once.
+        if (assignedTo.GetResourcesCapacity() >= assignedTo.GetResources()+buyCost)
+        {
+            assignedTo.AddResources(buyCost);
+        }
+        else
+        {
+            playerResources.AddResources(buyCost);
+        }
         PV.RPC("RPC_RemoveVillagerFromQueue", RpcTarget.All);
         return;
     }
@@ -680,7 +695,6 @@ public class VillagersAP : Interactable
             villagersQueue.Add(new Tuple<string, bool>(villagerPrefabPath, PhotonNetwork.LocalPlayer.ActorNumber == playerNumber));
         }
         villagersToCreate = 0;
-        assignedTo.RemoveResources(currentBuyCost);
         currentBuyCost = new ResourcesAmount(0);
         if (playerInInteraction)
         {
@@ -692,17 +706,8 @@ public class VillagersAP : Interactable
     [PunRPC]
     private void RPC_RemoveVillagerFromQueue()
     {
-        // A refund goes to the building if it fits within capacity, and otherwise to the local
-        // player's resources. The last entry is removed, which is the most recently queued
-        // villager and not the one in progress.
-        if (assignedTo.GetResourcesCapacity() >= assignedTo.GetResources()+buyCost)
-        {
-            assignedTo.AddResources(buyCost);
-        }
-        else
-        {
-            playerResources.AddResources(buyCost);
-        }
+        // The last entry is removed, which is the most recently queued villager and not the one
+        // in progress.
         villagersQueue.RemoveAt(villagersQueue.Count - 1);
         // The head of the queue restarts its countdown after a removal.
         timer = 0;
@@ -761,7 +766,7 @@ public class WeaponAP : Interactable
     }
 
 
-    private void FixedUpdate()
+    private void Update()
     {
         if (isActive)
         {
@@ -781,8 +786,8 @@ public class WeaponAP : Interactable
     {
         base.OnTriggerEnter(other);
 
-        // Menu state and pending price are reset on every entry and exit, so nothing carries over
-        // between visits.
+        // Menu state and pending price are reset on every entry and on the local player's exit, so
+        // nothing carries over between visits.
         refillMenu = upgradeMenu = false;
 
         currentRefillPrice = new ResourcesAmount(0);
@@ -801,6 +806,8 @@ public class WeaponAP : Interactable
     protected override void OnTriggerExit(Collider other)
     {
         base.OnTriggerExit(other);
+        // While the local player is still inside, another collider leaving changes nothing.
+        if (playerInInteraction) return;
 
         refillMenu = upgradeMenu = false;
 
@@ -869,7 +876,8 @@ public class WeaponAP : Interactable
                 // while the refill menu is open.
                 selectedOption = optionList[optionListIndex].Item1;
             }
-            else
+            // Past the last listed upgrade cost the upgrade menu no longer opens.
+            else if (currentWeaponLevel < upgradeCost.Count)
             {
                 upgradeMenu = true;
                 if (playerInInteraction)

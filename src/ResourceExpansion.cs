@@ -16,8 +16,8 @@ public class ResourceExpansion : Expansion
     protected override void Start()
     {
         base.Start();
-        // Rise speed is height / buildTime per second, e.g. 3 / 10 = 0.3 units per second.
-        deltaY = height / buildTime * Vector3.up;
+        // Rise speed covers the sunk distance in buildTime, e.g. 5.5 / 10 = 0.55 units per second.
+        deltaY = (goalYPosition + height) / buildTime * Vector3.up;
         expansionGUI.HealthBarBounds(health, 0);
         OnExpansionHealth(0.0f);
     }
@@ -49,7 +49,7 @@ public class ResourceExpansion : Expansion
 
     public override void SetParameters(int buildTime, int production, Building building)
     {
-        deltaY = height / buildTime * Vector3.up;
+        deltaY = (goalYPosition + height) / buildTime * Vector3.up;
         // Sinks the building by goalYPosition + height (5.5) so it can rise into place.
         gameObject.transform.position -= new Vector3(0, (goalYPosition + height), 0);
         base.SetParameters(buildTime, production, building);

@@ -62,17 +62,17 @@ public class TreeInfo : MonoBehaviour
         {
             Debug.Log("HIT");
             ReduceTreeHealth(1);
+
+            // Spawn and destroy hit particles
+            Vector3 spawnPoint = GetPosition();
+            spawnPoint.y = 2.5f;
+
+            GameObject particle = Instantiate(particles, spawnPoint, Quaternion.identity);
+            // Each particle lives for one run of its system.
+            float destroyDurationTime = particle.GetComponent<ParticleSystem>().main.duration;
+
+            Destroy(particle, destroyDurationTime);
         }
-
-        // Spawn and destroy hit particles
-        Vector3 spawnPoint = GetPosition();
-        spawnPoint.y = 2.5f;
-
-        GameObject particle = Instantiate(particles, spawnPoint, Quaternion.identity);
-        // Each particle lives for one run of its system.
-        float destroyDurationTime = particle.GetComponent<ParticleSystem>().main.duration;
-
-        Destroy(particle, destroyDurationTime);
 
     }
 

@@ -79,6 +79,9 @@ public class TreesManager : MonoBehaviour
             treeInfos[i].SetTreeInstanceID(-1);
         }
 
+        // The removed tree's ID would now name the next tree; -1 makes a later RemoveTree of it
+        // do nothing.
+        treeInfos[index].treeInstanceID = -1;
         treeInstances.RemoveAt(index);
         treeInfos.RemoveAt(index);
 

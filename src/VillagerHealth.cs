@@ -76,7 +76,8 @@ public class VillagerHealth : MonoBehaviourPun
     {
         Debug.Log("VILLAGER HIT");
         health -= amount;
-        if (health <= 0)
+        // Only the hit that reaches zero kills; later hits before the destroy lands do nothing.
+        if (health <= 0 && health + amount > 0)
         {
             Death();
             Debug.Log("VILLAGER DEAD");

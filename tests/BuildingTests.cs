@@ -152,9 +152,12 @@ public class BuildingTests
     public void M8_Villagers()
     {
         using var s = Built(26);
-        Walk(s[0], "a", 4);
+        Walk(s[0], "d", 5);
+        s[0].Send("tap mouse0");
+        s[0].WaitFor(Shared + "Wood/Ammount = 0 / 1100$");
+        Walk(s[0], "a", 9);
         s[0].Send("scroll 8");
-        s[0].WaitFor(Shared + "Wood/Ammount = 80 / 100$");
+        s[0].WaitFor(Shared + "Wood/Ammount = 80 / 1100$");
         Walk(s[0], "d", 11);
         Walk(s[0], "w", 15);
         s[0].WaitFor(@"VillageAXE\(Clone\)/Canvas/Resources/Axe/Amount = [2-9]\d", 60, "VillageAXE(Clone)");
@@ -165,16 +168,22 @@ public class BuildingTests
         Walk(s[0], "s", 14);
         Walk(s[0], "a", 8);
         s[0].Send("scroll 2");
-        s[0].WaitFor(Shared + "Axe/Ammount = 20 / 100$");
+        s[0].WaitFor(Shared + "Axe/Ammount = 20 / 1100$");
         Walk(s[0], "d", 4);
         Walk(s[0], "s", 10);
         s[0].Send("scroll 1");
         s[0].WaitFor(Cost + "Axe/Ammount = 20$");
         s[0].Send("tap mouse0");
         s[0].WaitFor("^RawImage MainCanvas/InformationWindow/CreateWindow/SlotsWindow/Slot1 = enabled");
-        s[0].WaitFor(Shared + "Axe/Ammount = 0 / 100$");
+        s[0].WaitFor(Shared + "Axe/Ammount = 0 / 1100$");
+        s[0].Send("tap mouse1");
+        s[0].Send("wait 1");
+        Assert.Matches("(?m)" + Shared + "Axe/Ammount = 20 / 1100$", s[0].Show());
+        s[0].Send("scroll 1");
+        s[0].Send("tap mouse0");
+        s[0].WaitFor(Shared + "Axe/Ammount = 0 / 1100$");
         s[1].WaitFor("^object ", showName: "Villager(Clone)");
-        s[0].WaitFor(Shared + "Wood/Ammount = 10 / 100$", 40);
+        s[0].WaitFor(Shared + "Wood/Ammount = 10 / 1100$", 40);
     }
 
     [Fact]
@@ -195,8 +204,8 @@ public class BuildingTests
     [Fact]
     public void M10_Blacksmith()
     {
-        using var s = Built(16);
-        Stock(s[0], 3);
+        using var s = Built(24);
+        Stock(s[0], 7);
         s[0].Send("scroll -2");
         s[0].WaitFor(Info + "Blacksmith$");
         s[0].Send("tap mouse0");
@@ -214,7 +223,15 @@ public class BuildingTests
         s[0].WaitFor(Cost + "Wood/Ammount = 20$");
         s[0].Send("tap mouse0");
         s[0].WaitFor("^Image MainCanvas/PlayerInfo/Shield/Level2 ");
+        s[0].WaitFor(Shared + "Wood/Ammount = 48 / 100$");
+        s[0].Send("tap mouse0");
+        s[0].WaitFor(Cost + "Wood/Ammount = 40$");
+        s[0].Send("tap mouse0");
+        s[0].WaitFor("^Image MainCanvas/PlayerInfo/Shield/Level3 ");
         s[0].WaitFor(Shared + "Wood/Ammount = 8 / 100$");
+        s[0].Send("tap mouse0");
+        s[0].Send("scroll -1");
+        s[0].WaitFor(Info + "Refill: scroll sets how many$");
         Walk(s[0], "d", 3.5);
         s[0].WaitFor(Info + "Refill: scroll sets how many$");
         Walk(s[0], "d", 3.5);
@@ -360,9 +377,9 @@ public sealed class LocalRoom : IDisposable
         GameScene.Register();
         BuildingPrefabs.Register();
         PhotonNetwork.ConnectUsingSettings();
-        BuildingTests.Until(() => PhotonNetwork.NetworkClientState == Photon.Realtime.ClientState.ConnectedToMaster);
+        BuildingTests.Until(() => { Thread.Sleep(1); return PhotonNetwork.NetworkClientState == Photon.Realtime.ClientState.ConnectedToMaster; });
         PhotonNetwork.CreateRoom("Local");
-        BuildingTests.Until(() => PhotonNetwork.InRoom);
+        BuildingTests.Until(() => { Thread.Sleep(1); return PhotonNetwork.InRoom; });
     }
 
     /// <summary>
@@ -419,7 +436,12 @@ public class LocalBuildingTests : IClassFixture<LocalRoom>
         Tap("mouse0");
         BuildingTests.Until(() => center.GetResources() == 0);
         ResourceExpansion expansion = GameObject.Find("AxeExpansion(Clone)").GetComponent<ResourceExpansion>();
-        BuildingTests.Until(() => expansion.state == BuildingState.Stand);
+        // Build time 5 s: sunk 5.5 below its slot (y 1), it reaches y 2.5 within 7 s.
+        for (int i = 0; i < 350; i++)
+        {
+            EngineHost.Step();
+        }
+        Assert.Equal(BuildingState.Stand, expansion.state);
         BuildingTests.Until(() => center.GetResource(Resource.AXE) == 5);
     }
 
@@ -565,5 +587,46 @@ public class LocalBuildingTests : IClassFixture<LocalRoom>
         }
         BuildingTests.Until(() => center.GetResource(Resource.WOOD) == 900);
         Assert.Equal(5100, center.GetResourceCapacity(Resource.WOOD));
+        // Walking in again past the last cost still shows the mouse window.
+        GameObject.FindWithTag("Player").transform.position = new Vector3(66, 0, 36);
+        EngineHost.Step();
+        GameObject.FindWithTag("Player").transform.position = new Vector3(66, 0, 30);
+        EngineHost.Step();
+        Assert.NotNull(GameObject.Find("MouseLB"));
+    }
+
+    /// <summary>
+    /// A tree hit again in the second before it goes leaves the other trees standing.
+    /// </summary>
+    [Fact]
+    public void AFelledTreeIsRemovedOnce()
+    {
+        room.Game(new Vector3(50, 0, 10));
+        TerrainData terrain = GameObject.FindObjectOfType<TreesManager>().terrain;
+        int standing = terrain.treeInstances.Length;
+        TreeInfo tree = GameObject.FindGameObjectsWithTag("Tree").Select(t => t.GetComponent<TreeInfo>()).First(t => t.treeInstanceID == 0);
+        Assert.True(tree.ReduceTreeHealth(100));
+        tree.ReduceTreeHealth(1);
+        Assert.Equal(standing - 1, terrain.treeInstances.Length);
+    }
+
+    /// <summary>
+    /// Releasing RMB while the axe swings lowers the shield.
+    /// </summary>
+    [Fact]
+    public void TheShieldComesDownWhenReleasedMidSwing()
+    {
+        room.Game(new Vector3(50, 0, 10));
+        Collider shield = GameObject.FindWithTag("Player").transform.Find("Shield").GetComponent<Shield>().weaponColldier;
+        EngineHost.SetKey("mouse1", true);
+        EngineHost.Step();
+        EngineHost.SetKey("mouse0", true);
+        EngineHost.Step();
+        Assert.True(shield.enabled);
+        EngineHost.SetKey("mouse1", false);
+        EngineHost.Step();
+        EngineHost.SetKey("mouse0", false);
+        EngineHost.Step();
+        Assert.False(shield.enabled);
     }
 }
