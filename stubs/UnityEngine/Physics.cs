@@ -205,6 +205,8 @@ namespace UnityEngine
             {
                 Send(a, b, "OnTriggerExit");
             }
+            // A collider switched off by a message loses its pairs now, as if the step had seen it.
+            touching.RemoveWhere(pair => !pair.Item1.enabled || !pair.Item2.enabled);
         }
 
         private static bool HasBody(Collider collider)
