@@ -80,8 +80,9 @@ public class TreesManager : MonoBehaviour
         }
 
         // The removed tree's ID would now name the next tree; -1 makes a later RemoveTree of it
-        // do nothing.
+        // do nothing. Its collider goes on every client, as on the one that felled it.
         treeInfos[index].treeInstanceID = -1;
+        Destroy(treeInfos[index].gameObject, 1.0f);
         treeInstances.RemoveAt(index);
         treeInfos.RemoveAt(index);
 

@@ -84,6 +84,11 @@ public class MatchTests
         Swing(s[0], 2);
         s[0].WaitFor("^" + System.Text.RegularExpressions.Regex.Escape(felled) + "$");
         Assert.Matches("Wood/Ammount = 50[05]$", felled);
+        Send(s[1], "look 18 0", "wait 1", "hold w", "wait 11.83", "release w");
+        s[1].WaitFor(@"^player x=50\.00 y=0\.00 z=34\.\d+ heading=180$");
+        Swing(s[1], 2);
+        Send(s[1], "wait 1");
+        Assert.Matches("(?m)PersonalResources/Resources/Wood/Ammount = 0$", s[1].Show());
     }
 
     [Fact]
