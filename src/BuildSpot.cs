@@ -19,7 +19,7 @@ public class BuildSpot : Interactable
         {
             // A plain int 0 or a boxed Team.BLUE gives BLUE, and anything else gives RED. A boxed
             // Team.RED does not equal int 0 because the types differ.
-            if(object.Equals(((object[])PV.InstantiationData)[0], 0) || object.Equals(((object[])PV.InstantiationData)[0], Team.BLUE))
+            if(object.Equals(PV.InstantiationData[0], 0) || object.Equals(PV.InstantiationData[0], Team.BLUE))
             {
                 team = Team.BLUE;
             }

@@ -48,12 +48,12 @@ public class PlayerHealth : MonoBehaviourPun
     public void ApplyDamage(Equipment weaponType){
         if(weaponType == Equipment.SWORD){
             Debug.Log("WAS HIT SWORD");
-            PV.RPC(nameof(RPC_ApplyDamage), RpcTarget.All, (int)20);
+            PV.RPC(nameof(RPC_ApplyDamage), RpcTarget.All, 20);
         }
 
         if(weaponType == Equipment.AXE){
             Debug.Log("WAS HIT AXE");
-            PV.RPC(nameof(RPC_ApplyDamage), RpcTarget.All, (int)10);
+            PV.RPC(nameof(RPC_ApplyDamage), RpcTarget.All, 10);
         }
     }
 

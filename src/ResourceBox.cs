@@ -17,10 +17,10 @@ public class ResourceBox : MonoBehaviourPun
         // sword, axe.
         if(PV.InstantiationData != null)
         {
-            boxResources.wood   = (int)((object[])PV.InstantiationData)[0];
-            boxResources.shield = (int)((object[])PV.InstantiationData)[1];
-            boxResources.sword  = (int)((object[])PV.InstantiationData)[2];
-            boxResources.axe    = (int)((object[])PV.InstantiationData)[3];
+            boxResources.wood   = (int)PV.InstantiationData[0];
+            boxResources.shield = (int)PV.InstantiationData[1];
+            boxResources.sword  = (int)PV.InstantiationData[2];
+            boxResources.axe    = (int)PV.InstantiationData[3];
             Debug.Log("Box res " + boxResources.wood + " " + boxResources.shield + " " + boxResources.sword + " " + boxResources.axe);
         }
     }

@@ -48,7 +48,7 @@ public class VillagerHealth : MonoBehaviourPun
                 // the system.
                 Destroy(particles, particles.GetComponent<ParticleSystem>().main.duration);
                 // Every client lowers health, so every copy reaches zero on the same hit.
-                PV.RPC(nameof(RPC_ReduceHealth), RpcTarget.All, (int)1);
+                PV.RPC(nameof(RPC_ReduceHealth), RpcTarget.All, 1);
             }
         }
     }
