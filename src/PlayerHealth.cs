@@ -9,7 +9,7 @@ using UnityEngine.UI;
 public class PlayerHealth : MonoBehaviourPun
 {
     private const int maxHealth = 100;
-    public int currentHealth = 100;
+    public int currentHealth = maxHealth;
 
     [SerializeField]
     private Collider playerColider;
@@ -29,7 +29,7 @@ public class PlayerHealth : MonoBehaviourPun
     void Start()
     {
         currentHealth = maxHealth;
-        healthBar.maxValue = 100;
+        healthBar.maxValue = maxHealth;
         healthBar.value = currentHealth;
 
         OnHealthUIChange(maxHealth);
@@ -80,7 +80,7 @@ public class PlayerHealth : MonoBehaviourPun
         if (HealthUIChange != null && PV.IsMine)
         {
             // Sends a fraction: 70 health becomes 0.7. Only the owner's listeners receive it.
-            HealthUIChange(health / (float)100);
+            HealthUIChange(health / (float)maxHealth);
         }
     }
 }

@@ -20,7 +20,7 @@ public class PlayerMovement : MonoBehaviourPunCallbacks
     private Vector2 smoothV;
     private bool mouseInputEnabled = true;
 
-    private int speed = 3;
+    private int speed = walkSpeed;
     public enum MovementState
     {
         Idle,
