@@ -494,7 +494,7 @@ public class VillagersAP : Interactable
     {
         PV = GetComponent<PhotonView>();
         RegisterActionPointManagers();
-        this.activnessIndicator = this.activnessIndicator = this.transform.Find("ActivnessIndicator").gameObject.GetComponent<Renderer>();
+        this.activnessIndicator = this.transform.Find("ActivnessIndicator").gameObject.GetComponent<Renderer>();
         foreach (GameObject option in Resources.LoadAll<GameObject>("Prefabs/ActionPoints/VillagersOptions/"))
         {
 
@@ -1021,9 +1021,6 @@ public class ExpansionSlot : Interactable
 
 public class Blacksmith : Building
 {
-    public Blacksmith()
-    {
-    }
     Vector3 deltaY = new Vector3();
 
     #region Unity_functions

@@ -23,9 +23,8 @@ public class TreesManager : MonoBehaviour
 
         int nrOfInstances = 0;
 
-        foreach (TreeInstance ti in terrain.treeInstances)
+        foreach (TreeInstance treeInstance in terrain.treeInstances)
         {
-            TreeInstance treeInstance = ti;
             treeInstances.Add(treeInstance);
 
             //Creating Tree Manager
