@@ -113,16 +113,14 @@ public class NeutralVillage : Building
     protected void CheckCapturing(Collider[] coliders)
     {
         var blue = from colider in coliders
-                   select new { colider, player = colider.gameObject.GetComponent<PlayerInfo>() }
-                       into a
-                   where a.player != null && a.player.playerTeam == Team.BLUE
-                   select a.player;
+                   let player = colider.gameObject.GetComponent<PlayerInfo>()
+                   where player != null && player.playerTeam == Team.BLUE
+                   select player;
 
         var red = from colider in coliders
-                  select new { colider, player = colider.gameObject.GetComponent<PlayerInfo>() }
-                       into a
-                  where a.player != null && a.player.playerTeam == Team.RED
-                  select a.player;
+                  let player = colider.gameObject.GetComponent<PlayerInfo>()
+                  where player != null && player.playerTeam == Team.RED
+                  select player;
 
         // Equal counts, including nobody in range, leave timeToCapture unchanged. Starting from
         // -3, a blue majority needs 8 seconds to capture.
