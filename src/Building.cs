@@ -345,12 +345,12 @@ public abstract class Building : MonoBehaviourPun
     //AssignSuperior should be called before superior building boots, else statement is always true.
     protected void AssignSuperior() {
 
-        GameObject[] players = GameObject.FindGameObjectsWithTag("MainBuilding");
-        foreach (GameObject p in players)
+        GameObject[] mainBuildings = GameObject.FindGameObjectsWithTag("MainBuilding");
+        foreach (GameObject mainBuilding in mainBuildings)
         {
-            if(p.GetComponent<PhotonView>().IsMine)
+            if(mainBuilding.GetComponent<PhotonView>().IsMine)
             {
-                superiorBuilding = p.GetComponent<Building>();
+                superiorBuilding = mainBuilding.GetComponent<Building>();
                 return;
             }
         }

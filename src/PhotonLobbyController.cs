@@ -435,8 +435,8 @@ public class PhotonLobbyController : MonoBehaviourPunCallbacks, ILobbyCallbacks
 
         // First() throws if no listed player has that nickname.
         int position = playersRoomList.IndexOf(player.First());
-        var i = roomPlayersOption.gameObject.transform.GetChild(position).gameObject;
-        i.GetComponent<PlayerRoomOptions>().ChangeTeam(colorIndex);
+        var playerOption = roomPlayersOption.gameObject.transform.GetChild(position).gameObject;
+        playerOption.GetComponent<PlayerRoomOptions>().ChangeTeam(colorIndex);
     }
 
     public void StartGame()
